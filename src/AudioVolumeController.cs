@@ -19,7 +19,7 @@ public class AudioVolumeController : MonoBehaviour
 
             if (audioSourceType != null)
             {
-                // A type other than Music or None leaves the volume untouched; sources without an
+                // A type other than Music or SFX leaves the volume untouched; sources without an
                 // AudioSourceType get the sfx volume.
                 switch (audioSourceType.type)
                 {
@@ -27,7 +27,7 @@ public class AudioVolumeController : MonoBehaviour
                         audioSource.volume = GameSettings.instance.musicVolume;
                         break;
 
-                    case AudioSourceTypeEnum.None:
+                    case AudioSourceTypeEnum.SFX:
                         audioSource.volume = GameSettings.instance.sfxVolume;
                         break;
                 }

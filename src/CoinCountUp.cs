@@ -146,7 +146,7 @@ public class CoinCountUp : MonoBehaviour
         for (int i = 0; i < coins.Count; i++)
         {
             coins[i].useFast = useFastThisCount;
-            coins[i].UpdateState(isNegative == -1 ? CoinState.MoveFromCointPosToDefaultPosWithoutSFX :  CoinState.MoveFromDefaultPosToCoinThenHideAndCountUpWithoutSFX);
+            coins[i].UpdateState(CoinState.BeAtNormalPosition);
             // Coins past this batch are hidden, so a short last batch shows only its own coins.
             if (i >= thisCount)
             {

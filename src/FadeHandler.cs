@@ -35,7 +35,7 @@ public class FadeHandler : MonoBehaviour
         float percent = (Time.time - stateStartTime) / (fadeTime);
 
         float alpha = 0;
-        if (state == FadeHandlerState.None)
+        if (state == FadeHandlerState.Done)
         {
             alpha = 0;
         } else if (state == FadeHandlerState.FadeToWhite || state == FadeHandlerState.FadeToBlack)
@@ -68,7 +68,7 @@ public class FadeHandler : MonoBehaviour
             }
         }
 
-        // Only one overlay is ever visible; Done and None leave both fully clear.
+        // Only one overlay is ever visible; Done leaves both fully clear.
         bool whiteOr = state == FadeHandlerState.FadeToWhite || state == FadeHandlerState.FadeFromWhite || state == FadeHandlerState.WaitWhite;
 
         white.color = new Color(1, 1, 1, whiteOr ? alpha : 0);

@@ -278,7 +278,7 @@ public class GameManager : MonoBehaviour
 
         playerCardManager.onCardSelectedChanged.AddListener(() =>
         {
-            drawHoldButton.UpdateState(playerCardManager.selectedCards > 0 ? DrawHoldButtonState.Active : DrawHoldButtonState.Depressed);
+            drawHoldButton.UpdateState(playerCardManager.selectedCards > 0 ? DrawHoldButtonState.Draw : DrawHoldButtonState.Hold);
             SendWSMessage(new WebsocketMessage<List<int>> { type = "SelectedCardsChanged", data = playerCardManager.cards.Where(x => x.state == CardState.Selected).Select(x => x.index).ToList() });
         });
         playerCardManager.onHideDrawHoldButtonRequested.AddListener(() => { drawHoldButton.gameObject.SetActive(false); });
@@ -343,9 +343,9 @@ public class GameManager : MonoBehaviour
             betMultiplier.SetActive(false);
         }
 
-        opponent1.Init(true, multiplayer && !useBots ? Player.Online : Player.Local);
-        opponent2.Init(true, multiplayer && !useBots ? Player.Online : Player.Local);
-        opponent3.Init(true, multiplayer && !useBots ? Player.Online : Player.Local);
+        opponent1.Init(true, multiplayer && !useBots ? Player.Remote : Player.Bot);
+        opponent2.Init(true, multiplayer && !useBots ? Player.Remote : Player.Bot);
+        opponent3.Init(true, multiplayer && !useBots ? Player.Remote : Player.Bot);
         UpdatePlayerLayout();
     }
 
@@ -1116,7 +1116,8 @@ public class GameManager : MonoBehaviour
                     else
                     {
                         starHandler.UpdateState(StarHandlerState.UpdateBetMultiplier);
-
+                        // The bet could not be paid: GameOver has taken over the hands.
+                        if (this.state == GameManagerState.GameOver) break;
                     }
 
                     // Every known opponent joins the new hand. Players who arrive in mid-round are
@@ -1291,12 +1292,9 @@ public class GameManager : MonoBehaviour
             if (playerId != winnerId && !isDraw)
             {
                 takeCoins = cost;
-                // When the local loser cannot cover the full cost, the method returns before any
-                // coin animation is set up.
                 if (cost > myCoins)
                 {
                     takeCoins = myCoins;
-                    return;
                 }
                 winnerCoins += takeCoins;
 
@@ -1647,8 +1645,8 @@ public class GameManager : MonoBehaviour
         }
         if (state == GameManagerState.GameOver)
         {
-            if(playerCardManager.state == CardSetManagerState.Init)
-                if(opponents.All(x => x.Value.cardSetManager.state == CardSetManagerState.Init || !x.Value.participatingThisRound))
+            if(playerCardManager.state == CardSetManagerState.None)
+                if(opponents.All(x => x.Value.cardSetManager.state == CardSetManagerState.None || !x.Value.participatingThisRound))
                 {
                     UpdateState(GameManagerState.GameOverCardsMovedLeft);
                 }
