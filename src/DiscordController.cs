@@ -46,6 +46,9 @@ public class DiscordController : MonoBehaviour
     void Start()
     {
         Debug.Log("Discord: init");
+        // The id comes from the settings, loaded here whichever Start runs first.
+        GameSettings.Load();
+        ApplicationID = GameSettings.instance.discordApplicationId;
 
         try
         {
