@@ -17,13 +17,13 @@ using Newtonsoft.Json.Linq;
 /// <summary>
 /// The shapes the clients parse (src/Websocket.cs), as far as the server fills them.
 /// </summary>
-public class PlayerFound
+internal class PlayerFound
 {
     public string lobbyToUse = "";
     public int opponentsInLobby = 1;
 }
 
-public class Lobby
+internal class Lobby
 {
     public string id = "";
     public string host = "";
@@ -36,7 +36,7 @@ public class Lobby
     public bool inProgress;
 }
 
-public class LobbyPlayer
+internal class LobbyPlayer
 {
     public string name = "";
     public string id = "";
@@ -55,7 +55,7 @@ public class LobbyPlayer
     public WebSocket socket;
 }
 
-public class LobbyPlayerColor
+internal class LobbyPlayerColor
 {
     public float r, g, b;
 }
