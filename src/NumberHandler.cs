@@ -2,8 +2,8 @@ using TMPro;
 using UnityEngine;
 
 /// <summary>
-/// Shows a number. value is the target; Set counts the shown number to it one step at a time,
-/// SetInstant shows it at once.
+/// Shows a number. value is the number shown; Set counts it to a target one step at a time,
+/// SetInstant shows a number at once and drops any count still running.
 /// </summary>
 public class NumberHandler : MonoBehaviour
 {
@@ -11,27 +11,31 @@ public class NumberHandler : MonoBehaviour
     public TextMeshProUGUI text;
     public float timeBetweenSteps = 0.05f;
 
-    private int shown;
+    private int target;
     private float lastStepTime;
 
     public void SetInstant(int value)
     {
         this.value = value;
-        shown = value;
+        target = value;
         text.text = value.ToString();
     }
 
+    /// <summary>
+    /// The first step comes one step's time later.
+    /// </summary>
     public void Set(int value)
     {
-        this.value = value;
+        target = value;
+        lastStepTime = Time.time;
     }
 
     private void Update()
     {
-        if (shown != value && Time.time - lastStepTime >= timeBetweenSteps)
+        if (value != target && Time.time - lastStepTime >= timeBetweenSteps)
         {
-            shown += shown < value ? 1 : -1;
-            text.text = shown.ToString();
+            value += value < target ? 1 : -1;
+            text.text = value.ToString();
             lastStepTime = Time.time;
         }
     }

@@ -53,6 +53,11 @@ internal class LobbyPlayer
     /// </summary>
     [JsonIgnore]
     public WebSocket socket;
+    /// <summary>
+    /// The round this player's table last said it began (SetRoundCount); 0 before its first.
+    /// </summary>
+    [JsonIgnore]
+    public int round;
 }
 
 internal class LobbyPlayerColor
@@ -191,7 +196,11 @@ public static class GameServer
                 lobby.useTimer = (bool)msg["data"];
                 break;
             case "SetRoundCount":
-                lobby.currentRound = (int)msg["data"];
+                // Every table counts the rounds itself and goes on from the lobby's count. The
+                // lobby's round is the one that every table has begun, so that a table that has
+                // yet to begin it is not sent it early and counts it a second time.
+                player.round = (int)msg["data"];
+                lobby.currentRound = lobby.players.Where(x => x.round > 0).Min(x => x.round);
                 break;
             case "LobbyBetChange":
                 lobby.betMultiplier = (int)msg["data"];
