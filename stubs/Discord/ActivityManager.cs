@@ -18,7 +18,6 @@ namespace Discord
 
     public enum ActivityPartyPrivacy
     {
-        Private = 0,
         Public = 1
     }
 

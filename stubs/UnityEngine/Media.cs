@@ -71,9 +71,7 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => bools[name] = value;
         public bool GetBool(string name) => bools.TryGetValue(name, out bool v) ? v : triggers.Contains(name);
         public void SetFloat(string name, float value) => floats[name] = value;
-        public float GetFloat(string name) => floats.TryGetValue(name, out float v) ? v : 0f;
         public void SetInteger(string name, int value) => ints[name] = value;
-        public int GetInteger(string name) => ints.TryGetValue(name, out int v) ? v : 0;
         public void SetTrigger(string name) => triggers.Add(name);
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>

@@ -8,13 +8,12 @@ namespace UnityEngine.Networking
 {
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { InProgress, Success, ConnectionError, ProtocolError }
 
         private static readonly HttpClient client = new HttpClient();
         private readonly string url;
 
         public Result result { get; private set; }
-        public string error { get; private set; }
         public DownloadHandler downloadHandler { get; } = new DownloadHandler();
 
         private UnityWebRequest(string url) { this.url = url; }
@@ -25,7 +24,7 @@ namespace UnityEngine.Networking
         /// Starts the request; the operation is done once it has ended either way.
         /// </summary>
         public UnityWebRequestAsyncOperation SendWebRequest() =>
-            new UnityWebRequestAsyncOperation { webRequest = this, task = Send() };
+            new UnityWebRequestAsyncOperation { task = Send() };
 
         private async Task Send()
         {
@@ -34,26 +33,18 @@ namespace UnityEngine.Networking
                 using HttpResponseMessage response = await client.GetAsync(url);
                 downloadHandler.text = await response.Content.ReadAsStringAsync();
                 if (response.IsSuccessStatusCode) result = Result.Success;
-                else
-                {
-                    result = Result.ProtocolError;
-                    error = "HTTP/1.1 " + (int)response.StatusCode + " " + response.ReasonPhrase;
-                }
+                else result = Result.ProtocolError;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 result = Result.ConnectionError;
-                error = e.Message;
             }
         }
 
         public void Dispose() { }
     }
 
-    public class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        public UnityWebRequest webRequest { get; internal set; }
-    }
+    public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
     public class DownloadHandler
     {

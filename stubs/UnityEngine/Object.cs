@@ -31,8 +31,6 @@ namespace UnityEngine
 
         public static bool operator !=(Object x, Object y) => !(x == y);
 
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null);
-
         /// <summary>
         /// Clones the object's GameObject tree with its components and field values. References
         /// into the cloned tree point to the clone's counterparts; others are kept.
@@ -210,8 +208,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
 
-        public T GetComponentInChildren<T>() => GetComponentsInChildren<T>(false).FirstOrDefault();
-
         /// <summary>
         /// This object's and its descendants' components, depth first.
         /// </summary>
@@ -261,8 +257,6 @@ namespace UnityEngine
         /// Runs the routine at once up to its first yield; fails on an inactive object.
         /// </summary>
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
-
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
     }
 
     public class Transform : Component, IEnumerable
@@ -290,13 +284,8 @@ namespace UnityEngine
 
         internal Vector3 lossyScale => parentTransform is null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale);
 
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value, Vector3.up); }
         public Vector3 up => rotation * Vector3.up;
-
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         public void SetParent(Transform parent) => SetParent(parent, true);
 

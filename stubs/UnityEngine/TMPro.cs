@@ -16,7 +16,6 @@ namespace TMPro
     {
         public UnityEvent<string> onValueChanged = new UnityEvent<string>();
         public UnityEvent<string> onSubmit = new UnityEvent<string>();
-        public bool interactable = true;
         [SerializeField] private string m_Text = "";
 
         /// <summary>
