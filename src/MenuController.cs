@@ -669,6 +669,7 @@ public class MenuController : MonoBehaviour {
     public void JoinLobby(string roomCode, bool transitionToLobby = true) {
         // Close WebSocket if it wasn't already
         if (lobbyWS != null && !lobbyWSClosed) {
+            expectedLobbyWSClose = true;
             lobbyWS.Close();
         }
         Debug.Log("Joining lobby " + roomCode);

@@ -21,7 +21,7 @@ public class LobbyTests : OnlineTest
     {
         Load("Menu");
         Press("vsButton", "privateGameButton", "createLobbyButton");
-        RunUntil(() => Menu.state == MenuControllerState.Lobby && Text("LobbyName1") != "", what: "the lobby");
+        RunUntil(() => Menu.state == MenuControllerState.Lobby && Find("LobbyName1").GetComponent<TextMeshProUGUI>().color.Equals(red), what: "the lobby");
         return Text("LobbyCode");
     }
 
@@ -30,7 +30,7 @@ public class LobbyTests : OnlineTest
     private static PlayerMessageHandler[] Lines => Object.FindObjectsOfType<PlayerMessageHandler>(false);
 
     [Fact]
-    public void CreatedLobbyShowsTheServersCodeAndTheNameAndHalvesTheMusic()
+    public void M4_CreatedLobbyShowsTheServersCodeAndTheNameAndHalvesTheMusic()
     {
         string code = OpenLobby();
         Assert.Equal("Me", Text("LobbyName1"));
@@ -44,7 +44,7 @@ public class LobbyTests : OnlineTest
     }
 
     [Fact]
-    public void JoinsALobbyByTypedCode()
+    public void M5_JoinsALobbyByTypedCode()
     {
         string code = CreateLobby();
         using Peer peer = Peer.Lobby(code);
@@ -57,7 +57,7 @@ public class LobbyTests : OnlineTest
     }
 
     [Fact]
-    public void ARefusedCodeEndsOnModeSelectWithTheErrorAndTheBuzzer()
+    public void M5_ARefusedCodeEndsOnModeSelectWithTheErrorAndTheBuzzer()
     {
         Load("Menu");
         JoinByCode("0000");
@@ -68,7 +68,7 @@ public class LobbyTests : OnlineTest
     }
 
     [Fact]
-    public void LobbyShowsNamesInTheirColoursAndChat()
+    public void M6_NamesInTheirColoursAndChat()
     {
         string code = OpenLobby();
         using Peer peer = Peer.Lobby(code);
@@ -96,7 +96,7 @@ public class LobbyTests : OnlineTest
     }
 
     [Fact]
-    public void HostSetsRoundsAndTimerAndThePeerSeesEachChange()
+    public void M6_HostSetsRoundsAndTimerAndThePeerSeesEachChange()
     {
         string code = OpenLobby();
         using Peer peer = Peer.Lobby(code);
@@ -124,7 +124,7 @@ public class LobbyTests : OnlineTest
     }
 
     [Fact]
-    public void OnlyTheHostChangesTheLobbyAndTheHostsStartTakesThePlayerToTheTable()
+    public void M6_OnlyTheHostChangesTheLobbyAndTheHostsStartTakesThePlayerToTheTable()
     {
         string code = CreateLobby();
         using Peer peer = Peer.Lobby(code);
@@ -153,7 +153,7 @@ public class LobbyTests : OnlineTest
     }
 
     [Fact]
-    public void StartShowsWithTwoPlayersAndTakesBothToTheTable()
+    public void M6_StartShowsWithTwoPlayersAndTakesBothToTheTable()
     {
         string code = OpenLobby();
         Assert.Null(Find("LobbyStartButton"));
@@ -166,7 +166,7 @@ public class LobbyTests : OnlineTest
     }
 
     [Fact]
-    public void BackLeavesTheLobbyAndClearsTheDiscordParty()
+    public void M6_D1_BackLeavesTheLobbyAndClearsTheDiscordParty()
     {
         string code = OpenLobby();
         using Peer peer = Peer.Lobby(code);
@@ -179,7 +179,7 @@ public class LobbyTests : OnlineTest
     }
 
     [Fact]
-    public void PublicSearchPairsThePlayerWithThePeerAtTheTable()
+    public void M7_PublicSearchPairsThePlayerWithThePeerAtOneTable()
     {
         Load("Menu");
         Press("vsButton", "publicGameButton");
@@ -191,10 +191,14 @@ public class LobbyTests : OnlineTest
         RunUntil(() => Table != null, what: "the online table");
         Assert.True(GameManager.multiplayer);
         Assert.Equal((string)found["lobbyToUse"], GameManager.gameId);
+        // The peer's table joins the same lobby: both sit at one table.
+        using Peer player = Peer.Lobby((string)found["lobbyToUse"]);
+        player.Send("SetRoundCount", 1);
+        RunUntil(() => Table.opponent1.nameText.text == "Peer" && Table.roundHandler.text.text == "1/3", what: "the match");
     }
 
     [Fact]
-    public void BackCancelsTheSearch()
+    public void M7_BackCancelsTheSearch()
     {
         Load("Menu");
         Press("vsButton", "publicGameButton");
@@ -209,7 +213,7 @@ public class LobbyTests : OnlineTest
     }
 
     [Fact]
-    public void AnUnreachableServerGivesTheErrorLineWithTheBuzzer()
+    public void M8_AnUnreachableServerGivesTheErrorLineWithTheBuzzer()
     {
         TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -224,7 +228,7 @@ public class LobbyTests : OnlineTest
     }
 
     [Fact]
-    public void ADiscordJoinInTheMenuJoinsThatLobby()
+    public void D2_ADiscordJoinInTheMenuJoinsThatLobby()
     {
         string code = CreateLobby();
         using Peer peer = Peer.Lobby(code);
@@ -236,7 +240,21 @@ public class LobbyTests : OnlineTest
     }
 
     [Fact]
-    public void ADiscordInviteDuringAGameQuitsItAndTheMenuJoinsThatLobby()
+    public void D2_ADiscordJoinInALobbyMovesToThatLobby()
+    {
+        OpenLobby();
+        string code = CreateLobby();
+        using Peer peer = Peer.Lobby(code);
+        ActivityManager.RaiseJoin(code + " join");
+        RunUntil(() => Text("LobbyCode") == code && Text("LobbyName2") == "Me");
+        // Leaving the first lobby is no error.
+        Run(3);
+        Assert.Equal(MenuControllerState.Lobby, Menu.state);
+        Assert.Equal(0, Buzzers);
+    }
+
+    [Fact]
+    public void D2_ADiscordInviteDuringAGameQuitsItAndTheMenuJoinsThatLobby()
     {
         string code = CreateLobby();
         using Peer peer = Peer.Lobby(code);
@@ -249,7 +267,7 @@ public class LobbyTests : OnlineTest
     }
 
     [Fact]
-    public void AJoinRequestIsRefusedWhenTheLobbyIsFull()
+    public void D2_AJoinRequestIsRefusedWhenTheLobbyIsFull()
     {
         string code = CreateLobby();
         Peer[] peers = Enumerable.Range(1, 3).Select(i => Peer.Lobby(code, "Peer" + i)).ToArray();

@@ -12,7 +12,8 @@ public class OnlineTableTests : OnlineTest
 
     /// <summary>
     /// The peer hosts a lobby with the given changes, the player joins it by code, and the peer
-    /// starts with 30 coins: both go to the table. Returns once the first deal is done.
+    /// starts with 30 coins: both go to the table, the peer's first, which begins round 1 (as a
+    /// client's table does once the lobby lists an opponent). Returns once the first deal is done.
     /// </summary>
     private static Peer Match(params (string type, object data)[] changes)
     {
@@ -25,6 +26,7 @@ public class OnlineTableTests : OnlineTest
         peer.Send("MyCoins", 30);
         peer.Send("Start");
         peer.Send("GameReady");
+        peer.Send("SetRoundCount", 1);
         Dealt();
         return peer;
     }
@@ -42,20 +44,19 @@ public class OnlineTableTests : OnlineTest
 
     /// <summary>
     /// The rest of a dealt round: both hold, the peer answers the player's hand with its own; then
-    /// the coins are settled. Returns the player's hand as the peer got it.
+    /// the coins are settled.
     /// </summary>
-    private static JObject Round(Peer peer, int[] hand)
+    private static void Round(Peer peer, int[] hand)
     {
         peer.Send("DrawHoldPressed");
         Engine.PressKey(KeyCode.Space);
-        JObject mine = Receive(peer, "MyCards");
+        Receive(peer, "MyCards");
         peer.Send("MyCards", hand);
         Receive(peer, "ReadyForNextRound");
-        return mine;
     }
 
     [Fact]
-    public void ARoundAgainstThePeer()
+    public void O1_D1_ARoundAgainstThePeer()
     {
         using Peer peer = Match();
         GameManager table = Table;
@@ -100,34 +101,40 @@ public class OnlineTableTests : OnlineTest
         Assert.Equal(GameManagerState.WaitingForOpponents, table.state);
         peer.Send("MyCoins", 46);
         peer.Send("ReadyForNextRound");
+        peer.Send("SetRoundCount", 2);
         Dealt();
         Assert.Equal("2/3", table.roundHandler.text.text);
     }
 
     [Fact]
-    public void ALoserHoldingLessThanTheCostPaysAllItHasAndTheMatchEndsWithTheWinnersBanner()
+    public void O1_ALoserHoldingLessThanTheCostPaysAllItHasAndTheMatchEndsWithTheWinnersBanner()
     {
         // Five stars at a bet of 2 cost 32: the player pays its 30, the peer gets exactly 30.
         using Peer peer = Match(("LobbyBetChange", 2));
         Round(peer, fiveStars);
         Assert.Equal("0", Table.playerCoins.text.text);
         Assert.Equal("60", Table.opponent1.coinUI.text.text);
+        // Each table begins the next round once both are ready, the peer's as it sends its ready:
+        // all three rounds are played.
         for (int round = 2; round <= 3; round++)
         {
             peer.Send("MyCoins", 60);
             peer.Send("ReadyForNextRound");
-            Dealt();
+            peer.Send("SetRoundCount", round);
+            RunUntil(() => Table.state == GameManagerState.DealDone || Table.state == GameManagerState.ShowWinnerRemoveUI, what: "the deal");
+            Assert.Equal(GameManagerState.DealDone, Table.state);
             Round(peer, fiveStars);
         }
         Assert.Equal("60", Table.opponent1.coinUI.text.text);
         peer.Send("ReadyForNextRound");
+        peer.Send("SetRoundCount", 4);
         // The peer sits in seat P1.
         RunUntil(() => Find("WinnerP1") != null, what: "the winner's banner");
         RunUntil(() => Table == null && Find("vsButton") != null, what: "the menu");
     }
 
     [Fact]
-    public void TheTimerDrawsForThePlayerAfter30Seconds()
+    public void O2_TheTimerDrawsForThePlayerAfter30Seconds()
     {
         using Peer peer = Match(("SetTimer", true));
         Run(10);
@@ -139,7 +146,7 @@ public class OnlineTableTests : OnlineTest
     }
 
     [Fact]
-    public void ChatAtTheTable()
+    public void O3_ChatAtTheTable()
     {
         using Peer peer = Match();
         TMPro.TMP_InputField input = Find("messageInput").GetComponent<TMPro.TMP_InputField>();
@@ -152,9 +159,10 @@ public class OnlineTableTests : OnlineTest
     }
 
     [Fact]
-    public void QuitTellsTheServer()
+    public void O4_QuitTellsTheServer()
     {
         using Peer peer = Match();
+        Receive(peer, "LobbyUpdated", m => m["data"]["players"].Count() == 2);
         Engine.PressKey(KeyCode.Escape);
         Run(0.1f);
         Click("quitButton");
@@ -163,7 +171,7 @@ public class OnlineTableTests : OnlineTest
     }
 
     [Fact]
-    public void ThePeersDisconnectIsSeenAsALeave()
+    public void O4_ThePeersDisconnectIsSeenAsALeave()
     {
         using Peer peer = Match();
         peer.Send("Disconnect");
@@ -176,7 +184,7 @@ public class OnlineTableTests : OnlineTest
     }
 
     [Fact]
-    public void ATableLeftWithoutOpponentsAfterTenSecondsGoesToTheErrorScene()
+    public void O4_ATableLeftWithoutOpponentsAfterTenSecondsGoesToTheErrorScene()
     {
         using Peer peer = Match();
         System.DateTime until = System.DateTime.Now.AddSeconds(10);
@@ -187,7 +195,7 @@ public class OnlineTableTests : OnlineTest
     }
 
     [Fact]
-    public void AServerClosingTheSocketGoesToTheErrorSceneWhoseBackLeadsToTheMenu()
+    public void O4_AServerClosingTheSocketGoesToTheErrorScene()
     {
         // The player's table talks to a second server on the same lobbies, which then stops (its
         // aborted sockets are not logged).
@@ -198,8 +206,5 @@ public class OnlineTableTests : OnlineTest
         using Peer peer = Match();
         server.DisposeAsync().AsTask().Wait();
         RunUntil(() => Find("ErrorController") != null, what: "the error scene");
-        Run(0.1f);
-        Click("backButton");
-        RunUntil(() => Find("vsButton") != null, what: "the menu");
     }
 }

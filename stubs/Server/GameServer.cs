@@ -200,7 +200,7 @@ public static class GameServer
                 // lobby's round is the one that every table has begun, so that a table that has
                 // yet to begin it is not sent it early and counts it a second time.
                 player.round = (int)msg["data"];
-                lobby.currentRound = lobby.players.Where(x => x.round > 0).Min(x => x.round);
+                lobby.currentRound = lobby.players.Min(x => x.round);
                 break;
             case "LobbyBetChange":
                 lobby.betMultiplier = (int)msg["data"];
