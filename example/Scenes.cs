@@ -275,7 +275,7 @@ public static class Scenes
             {
                 foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (!f.IsPublic && !f.IsDefined(typeof(SerializeField)) || f.IsNotSerialized || f.IsInitOnly) continue;
+                    if (!f.IsPublic && !f.IsDefined(typeof(SerializeField)) || f.IsDefined(typeof(NonSerializedAttribute)) || f.IsInitOnly) continue;
                     Type t = f.FieldType;
                     object value = f.GetValue(target);
                     bool serializable = t.Assembly == game && t.IsClass && t.IsDefined(typeof(SerializableAttribute));
