@@ -44,6 +44,7 @@ public static class Scenes
         PlayAfterFirst music = mc.menuMusicFader.gameObject.AddComponent<PlayAfterFirst>();
         music.startSource1 = Music("MusicIntro", mc.menuMusicFader.gameObject, 3);
         music.startSource2 = Music("MusicLoop", mc.menuMusicFader.gameObject, 60);
+        music.startSource2.loop = true;
         mc.menuMusicFader.audioSources = new List<AudioSource> { music.startSource1, music.startSource2 };
 
         Add<TextMeshProUGUI>("VersionText", root).gameObject.AddComponent<VersionText>();
@@ -139,6 +140,7 @@ public static class Scenes
         gm.drawHoldButton.image = gm.drawHoldButton.gameObject.AddComponent<Image>();
         gm.audioFader = Add<AudioFader>("Music", root);
         gm.audioFader.audioSources = new List<AudioSource> { Music("TableMusic", gm.audioFader.gameObject, 60) };
+        gm.audioFader.audioSources[0].loop = true;
         gm.messagePrefab = Add<PlayerMessageHandler>("ChatLine", Prefabs()).gameObject;
 
         // The waiter walks a square that starts again where it ends.

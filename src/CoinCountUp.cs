@@ -172,7 +172,7 @@ public class CoinCountUp : MonoBehaviour
 
                     bool first = true;
                     // Each tick takes one coin from every source whose shown value is still above
-                    // zero. Only the first coin of the tick flies; the rest just appear in place.
+                    // zero. Every coin flies and counts; only the first of the tick sounds.
                     for (int i = 0; i < sourceCoins.Count; i++)
                     {
                         if (coinUIs[i].value > 0)
@@ -180,9 +180,7 @@ public class CoinCountUp : MonoBehaviour
                             try
                             {
                                 coinUIs[i].SetInstant(Mathf.Max(0, coinUIs[i].value - 1));
-                                // lastCoin + i can pass the end of coins, and that exception is
-                                // caught and logged so the tick goes on.
-                                coins[lastCoin + i].UpdateState(first ? CoinState.MoveFromDefaultPosToCoinThenHideAndCountUp : CoinState.BeAtNormalPosition);
+                                coins[lastCoin].UpdateState(first ? CoinState.MoveFromDefaultPosToCoinThenHideAndCountUp : CoinState.MoveFromDefaultPosToCoinThenHideAndCountUpWithoutSFX);
                                 first = false;
                             }
                             catch (Exception e)

@@ -1448,6 +1448,12 @@ public class GameManager : MonoBehaviour
         {
             SceneManager.LoadScene("Error");
         }
+        // A table left without opponents goes to the Error scene once the 10 s grace has passed,
+        // also when no later LobbyUpdated comes.
+        if (lobbyUpdated && opponents.Count < 1 && webSocketOpenTime.AddSeconds(10) < DateTime.Now)
+        {
+            SceneManager.LoadScene("Error");
+        }
         if (Input.GetKeyDown(KeyCode.Tab))
         {
             ToggleCameraView();

@@ -669,7 +669,6 @@ public class MenuController : MonoBehaviour {
     public void JoinLobby(string roomCode, bool transitionToLobby = true) {
         // Close WebSocket if it wasn't already
         if (lobbyWS != null && !lobbyWSClosed) {
-            expectedLobbyWSClose = true;
             lobbyWS.Close();
         }
         Debug.Log("Joining lobby " + roomCode);
@@ -693,6 +692,8 @@ public class MenuController : MonoBehaviour {
 
         // Connect to websocket
         lobbyWS = WebSocketFactory.CreateInstance(GameManager.serverWSUrl + "lobbies/" + roomCode + Utils.GetVersionQueryString());
+        // A socket that a later JoinLobby replaced no longer acts on the menu when it closes.
+        WebSocket socket = lobbyWS;
 
         // Add OnOpen event listener
         lobbyWS.OnOpen += delegate {
@@ -708,7 +709,8 @@ public class MenuController : MonoBehaviour {
 
         // Add OnClose event listener
         lobbyWS.OnClose += delegate (WebSocketCloseCode code) {
-            // Every lobby close, expected or not, ends the Discord party.
+            if (socket != lobbyWS) return;
+            // Every close of the current lobby socket, expected or not, ends the Discord party.
             lobbyWSClosed = true;
             Debug.Log("Lobby Websocket closed: " + code);
             DiscordController.instance.PartyLeft();
@@ -722,6 +724,7 @@ public class MenuController : MonoBehaviour {
 
         // Add OnError event listener
         lobbyWS.OnError += delegate (string e) {
+            if (socket != lobbyWS) return;
             if (!expectedLobbyWSClose) {
                 loadErrorScene = true;
                 PlayerModeError.text = "Connection closed unexpectedly";

@@ -167,6 +167,7 @@ public class StarHandler : MonoBehaviour
         }
         else
         {
+            GameManager.instance.playerCoins.Set(GameManager.instance.myCoins);
             GameManager.instance.audioSource.PlayOneShot(GameManager.instance.autoBetClip);
         }
     }

@@ -1,6 +1,9 @@
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Net.WebSockets;
+using System.Threading;
+using Microsoft.AspNetCore.Builder;
 using Discord;
 using Newtonsoft.Json.Linq;
 using TMPro;
@@ -251,6 +254,43 @@ public class LobbyTests : OnlineTest
         Run(3);
         Assert.Equal(MenuControllerState.Lobby, Menu.state);
         Assert.Equal(0, Buzzers);
+    }
+
+    [Fact]
+    public void D2_TheOldLobbysLateCloseLeavesTheNewPartyAndSocket()
+    {
+        // The first lobby's server answers the player's close only once the test lets it.
+        ManualResetEventSlim answer = new ManualResetEventSlim();
+        WebApplication slow = WebApplication.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+        slow.UseWebSockets();
+        slow.Map("/lobbies/{code}", async context =>
+        {
+            WebSocket socket = await context.WebSockets.AcceptWebSocketAsync();
+            while ((await socket.ReceiveAsync(new byte[1024], default)).MessageType != WebSocketMessageType.Close) { }
+            await System.Threading.Tasks.Task.Run(answer.Wait);
+            await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", default);
+        });
+        slow.StartAsync().Wait();
+        Settings(x => x.serverWSUrl = "ws" + slow.Urls.First().Substring(4) + "/");
+        Load("Menu");
+        Run(0.5f);
+        Menu.JoinLobby("SLOW");
+        RunUntil(() => Menu.state == MenuControllerState.Lobby && Log.Contains("Lobby Websocket opened"), what: "the first lobby");
+        HybridWebSocket.WebSocket old = Menu.lobbyWS;
+
+        Settings(x => x.serverWSUrl = "ws" + http.Substring(4));
+        string code = CreateLobby();
+        using Peer peer = Peer.Lobby(code);
+        ActivityManager.RaiseJoin(code + " join");
+        string party = "party \"" + code + "\" 2/4";
+        RunUntil(() => Log.Contains(party), what: "the new party");
+        answer.Set();
+        RunUntil(() => old.GetState() == HybridWebSocket.WebSocketState.Closed, what: "the old close");
+        Thread.Sleep(200);
+        Run(0.5f);
+        Assert.DoesNotContain("party \"\" 0/0", Log.Substring(Log.LastIndexOf(party)));
+        Assert.False(Menu.lobbyWSClosed);
+        slow.DisposeAsync().AsTask().Wait();
     }
 
     [Fact]

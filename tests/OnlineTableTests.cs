@@ -15,20 +15,28 @@ public class OnlineTableTests : OnlineTest
     /// starts with 30 coins: both go to the table, the peer's first, which begins round 1 (as a
     /// client's table does once the lobby lists an opponent). Returns once the first deal is done.
     /// </summary>
-    private static Peer Match(params (string type, object data)[] changes)
+    private static Peer Match(params (string type, object data)[] changes) => Match(1, changes)[0];
+
+    /// <summary>
+    /// As Match, with more peers in the lobby before the player (Peer2, Peer3), each at 30 coins.
+    /// </summary>
+    private static Peer[] Match(int count, params (string type, object data)[] changes)
     {
         string code = CreateLobby();
-        Peer peer = Peer.Lobby(code);
+        Peer[] peers = Enumerable.Range(1, count).Select(i => Peer.Lobby(code, i == 1 ? "Peer" : "Peer" + i)).ToArray();
         Load("Menu");
         JoinByCode(code);
-        RunUntil(() => Menu.state == MenuControllerState.Lobby && Text("LobbyName2") == "Me");
-        foreach ((string type, object data) in changes) peer.Send(type, data);
-        peer.Send("MyCoins", 30);
-        peer.Send("Start");
-        peer.Send("GameReady");
-        peer.Send("SetRoundCount", 1);
+        RunUntil(() => Menu.state == MenuControllerState.Lobby && Text("LobbyName" + (count + 1)) == "Me");
+        foreach ((string type, object data) in changes) peers[0].Send(type, data);
+        foreach (Peer peer in peers)
+        {
+            peer.Send("MyCoins", 30);
+            if (peer == peers[0]) peer.Send("Start");
+            peer.Send("GameReady");
+            peer.Send("SetRoundCount", 1);
+        }
         Dealt();
-        return peer;
+        return peers;
     }
 
     private static void Dealt() => RunUntil(() => Table != null && Table.state == GameManagerState.DealDone, what: "the deal");
@@ -134,6 +142,23 @@ public class OnlineTableTests : OnlineTest
     }
 
     [Fact]
+    public void O1_TheWinnerGetsTheCoinsOfEveryLoser()
+    {
+        Peer[] peers = Match(2);
+        foreach (Peer peer in peers) peer.Send("DrawHoldPressed");
+        Engine.PressKey(KeyCode.Space);
+        Receive(peers[0], "MyCards");
+        peers[0].Send("MyCards", fiveStars);
+        peers[1].Send("MyCards", new[] { 0, 1, 2, 3, 4 });
+        Receive(peers[0], "ReadyForNextRound");
+        // Five stars cost each loser 16: the player and Peer2 pay 16 each, Peer gets both.
+        Assert.Equal("14", Table.playerCoins.text.text);
+        Assert.Equal("14", Table.opponents[peers[1].id].coinUI.text.text);
+        Assert.Equal("62", Table.opponents[peers[0].id].coinUI.text.text);
+        foreach (Peer peer in peers) peer.Dispose();
+    }
+
+    [Fact]
     public void O2_TheTimerDrawsForThePlayerAfter30Seconds()
     {
         using Peer peer = Match(("SetTimer", true));
@@ -178,9 +203,11 @@ public class OnlineTableTests : OnlineTest
         RunUntil(() => !Table.opponent1.seat.activeInHierarchy);
         Assert.Equal("", Text("NameP1"));
         Assert.Contains(Table.leaveClip, Table.audioSource.oneShots);
-        // Within ten seconds of joining, the table stays.
+        // Within ten seconds of joining, the table stays; once they have passed, it goes to the
+        // error scene, though no later lobby update comes.
         Run(1);
         Assert.NotNull(Table);
+        RunUntil(() => Find("ErrorController") != null, 1000, "the error scene");
     }
 
     [Fact]

@@ -179,6 +179,7 @@ public class TableTests : TableTest
         WaitForDeal();
         Assert.Equal("Bet: 2", gm.betMultiplierText.text);
         Assert.Equal(coins - 2, Coins);
+        Assert.Equal(Coins.ToString(), gm.playerCoins.text.text);
 
         // A loss takes one: four small stars again.
         PlayRound("01234", "22222");
