@@ -13,13 +13,13 @@ public class AudioFader : MonoBehaviour
     public float audioChangeStart = 0;
 
     /// <summary>
-    /// The start value is taken relative to musicVolume, so a zero music volume makes it divide by
-    /// zero.
+    /// The start value is taken relative to musicVolume; at a zero music volume nothing is heard,
+    /// so the fade starts at its target.
     /// </summary>
     public void FadeTo(float volume)
     {
         this.volumeMultiplier = volume;
-        audioVolumeMultiplierStartValue = audioSources[0].volume / GameSettings.instance.musicVolume;
+        audioVolumeMultiplierStartValue = GameSettings.instance.musicVolume > 0 ? audioSources[0].volume / GameSettings.instance.musicVolume : volume;
         audioChangeStart = Time.time;
     }
 

@@ -96,7 +96,7 @@ public class Coin : MonoBehaviour
                 // Counting happens once, because the coin leaves this state before the next frame.
                 if (state == CoinState.MoveToTargetThenHideAndCountUp)
                 {
-                    UpdateState(CoinState.Hidden);
+                    UpdateState(CoinState.Hidden, false);
                     if (sfx)
                     {
                         GameManager.soundsToPlay.Add(coinClip);

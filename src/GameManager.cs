@@ -506,7 +506,7 @@ public class GameManager : MonoBehaviour
         ws.OnMessage += bytes => {
             var msg = System.Text.Encoding.UTF8.GetString(bytes);
             Debug.Log("MP Msg recieved: " + msg);
-            wsMessagesToProcess.Add(msg);
+            lock (wsMessagesToProcess) wsMessagesToProcess.Add(msg);
         };
 
         // Only a flag is set here. Update sees connected and sends Hello from the main thread,
@@ -1497,11 +1497,14 @@ public class GameManager : MonoBehaviour
         }
         
         // Websocket callbacks only queue raw strings in wsMessagesToProcess. They are handled here
-        // on the main thread, oldest first, so Unity objects are only touched from Update.
+        // on the main thread, oldest first, so Unity objects are only touched from Update. Each is
+        // taken off before it is handled, so one that throws is dropped.
+        lock (wsMessagesToProcess)
         while (wsMessagesToProcess.Count > 0)
         {
-            HandleWSMessage(wsMessagesToProcess[0]);
+            string msg = wsMessagesToProcess[0];
             wsMessagesToProcess.RemoveAt(0);
+            HandleWSMessage(msg);
         }
         if (connected)
         {

@@ -577,7 +577,7 @@ public class MenuController : MonoBehaviour {
             Debug.Log("ws msg length in bytes: " + b.Length);
             string msg = Encoding.UTF8.GetString(b);
             Debug.Log("Msg recieved from search opponent Websocket: " + msg);
-            searchOpponentWSMessagesToProcess.Add(msg);
+            lock (searchOpponentWSMessagesToProcess) searchOpponentWSMessagesToProcess.Add(msg);
         };
 
         // Add OnOpen event listener
@@ -737,7 +737,7 @@ public class MenuController : MonoBehaviour {
             // thread.
             string msg = Encoding.UTF8.GetString(b);
             Debug.Log("Msg recieved from lobby Websocket: " + msg);
-            wsMessagesToProcess.Add(msg);
+            lock (wsMessagesToProcess) wsMessagesToProcess.Add(msg);
         };
 
         // Use Websocket
@@ -780,6 +780,8 @@ public class MenuController : MonoBehaviour {
                 // If game started, start the game instantly (for reconnection)
                 if (lobbyUpdated.data.inProgress) {
                     GameManager.newRoundStart = false;
+                    expectedLobbyWSClose = true;
+                    lobbyWS.Close();
                     OpenMPGame(GameManager.gameId);
                 }
 
@@ -917,21 +919,25 @@ public class MenuController : MonoBehaviour {
         }
 
         // Process all search opponent messages
+        lock (searchOpponentWSMessagesToProcess)
         while (searchOpponentWSMessagesToProcess.Count > 0) {
-            // The head of the queue is processed before it is removed, so a message that throws
+            // The head of the queue is removed before it is processed, so a message that throws
             // inside processing is still dropped and cannot block the queue forever.
-            ProcessSearchOponentWSMessage(searchOpponentWSMessagesToProcess[0]);
+            string msg = searchOpponentWSMessagesToProcess[0];
             searchOpponentWSMessagesToProcess.RemoveAt(0);
+            ProcessSearchOponentWSMessage(msg);
         }
 
         // Process all lobby messages
+        lock (wsMessagesToProcess)
         while (wsMessagesToProcess.Count > 0) {
             // Lobby messages are queued by the socket callbacks and drained here on the main
             // thread, in arrival order, so UI and scene changes never run from the socket thread.
             // A message handler may close the socket or set transition flags, which are read on
-            // the next frame.
-            ProcessWSMessage(wsMessagesToProcess[0]);
+            // the next frame. Each is taken off first, so one that throws is dropped.
+            string msg = wsMessagesToProcess[0];
             wsMessagesToProcess.RemoveAt(0);
+            ProcessWSMessage(msg);
         }
 
         // While a lobby is being created the fade is held on white every frame, until the join

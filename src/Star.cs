@@ -31,7 +31,7 @@ public class Star : MonoBehaviour
             case StarState.Visible:
                 img.enabled = true;
                 break;
-            // Starts visible and toggles every 0.4 s. The fifth toggle ends the blink, about 2 s
+            // Starts visible and toggles every 0.4 s. The sixth toggle ends the blink, about 2.4 s
             // in total.
             case StarState.BlinkThreeTimesThenVisible:
                 lastFlash = Time.time;
@@ -51,9 +51,9 @@ public class Star : MonoBehaviour
                 lastFlash = Time.time;
                 flashCounter++;
 
-                // Five toggles give three hidden phases. The state becomes Visible before the
+                // Six toggles give three hidden phases. The state becomes Visible before the
                 // event fires, so listeners already see Visible.
-                if (flashCounter > 4)
+                if (flashCounter > 5)
                 {
                     UpdateState(StarState.Visible);
                     OnBlinkDone.Invoke();

@@ -65,6 +65,7 @@ public class StarHandler : MonoBehaviour
     public void Reset()
     {
         starCount = 0;
+        smallStarCount = 0;
         foreach (Star smallStar in smallStars)
         {
             smallStar.UpdateState(StarState.Hidden);

@@ -35,6 +35,8 @@ public class LobbyTests : OnlineTest
     [Fact]
     public void M4_CreatedLobbyShowsTheServersCodeAndTheNameAndHalvesTheMusic()
     {
+        // The music is off when the lobby halves it, and turned up afterwards.
+        Settings(x => x.musicVolume = 0);
         string code = OpenLobby();
         Assert.Equal("Me", Text("LobbyName1"));
         // The code is the server's: a player joining it finds this one there.
@@ -43,7 +45,9 @@ public class LobbyTests : OnlineTest
         RunUntil(() => (update = peer.Take("LobbyUpdated")) != null);
         Assert.Equal("Me", (string)update["data"]["players"][0]["name"]);
         Run(1);
-        Assert.Equal(0.5f * GameSettings.instance.musicVolume, Find("MusicLoop").GetComponent<AudioSource>().volume, 3);
+        Menu.musicVolumeSlider.value = 0.8f;
+        Run(0.1f);
+        Assert.Equal(0.4f, Find("MusicLoop").GetComponent<AudioSource>().volume, 3);
     }
 
     [Fact]
@@ -91,6 +95,9 @@ public class LobbyTests : OnlineTest
         RunUntil(() => (chat = peer.Take("ChatMessage")) != null);
         Assert.Equal("hello", (string)chat["data"]);
 
+        // A line that does not read as text is dropped; the next one still shows.
+        expectErrors = true;
+        peer.Send("ChatMessage", new[] { "hi" });
         peer.Send("ChatMessage", "hi");
         RunUntil(() => Lines.Length == 2);
         PlayerMessageHandler line = Lines.Last();

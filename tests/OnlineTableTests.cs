@@ -155,6 +155,8 @@ public class OnlineTableTests : OnlineTest
         Assert.Equal("14", Table.playerCoins.text.text);
         Assert.Equal("14", Table.opponents[peers[1].id].coinUI.text.text);
         Assert.Equal("62", Table.opponents[peers[0].id].coinUI.text.text);
+        // One coin sound a tick, not one a loser.
+        Assert.Equal(16, Table.audioSource.oneShots.Count(x => x == Table.coinCountUp.coins[0].coinClip));
         foreach (Peer peer in peers) peer.Dispose();
     }
 
@@ -178,6 +180,8 @@ public class OnlineTableTests : OnlineTest
         input.text = "gg";
         input.onSubmit.Invoke(input.text);
         Assert.Equal("gg", (string)Receive(peer, "ChatMessage")["data"]);
+        expectErrors = true;
+        peer.Send("ChatMessage", new[] { "wp" });
         peer.Send("ChatMessage", "wp");
         RunUntil(() => Object.FindObjectsOfType<PlayerMessageHandler>(false).Length == 2);
         Assert.Equal(new[] { "Me gg", "Peer wp" }, Object.FindObjectsOfType<PlayerMessageHandler>(false).Select(x => x.nameText.text + " " + x.messageText.text));
