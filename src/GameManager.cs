@@ -910,7 +910,7 @@ public class GameManager : MonoBehaviour
             // stays 0 when there is only one string.
             for (int i = 0; i < keys[0].Length; i++)
             {
-                if (keys.Select(n => n.ToString()[i]).Distinct().Count() > 1)
+                if (keys.Select(n => n[i]).Distinct().Count() > 1)
                 {
                     location = i;
                     break;
@@ -987,12 +987,11 @@ public class GameManager : MonoBehaviour
         {
             DiscordController.instance.UpdateActivityText($"Playing against Luigi - {myCoins} coins");
         }
-        // Despite its name, allowed being true means the request is ignored. Once GameOver or
-        // GameOverCardsMovedLeft is reached, the only states accepted are GameOverCardsMovedLeft
-        // and TransitioningToMenu. A late websocket message or timer therefore cannot restart a
-        // round after game over.
-        bool allowed =  ((this.state == GameManagerState.GameOver || this.state == GameManagerState.GameOverCardsMovedLeft) && state != GameManagerState.GameOverCardsMovedLeft && state != GameManagerState.TransitioningToMenu);
-        if (allowed)
+        // Once GameOver or GameOverCardsMovedLeft is reached, blocked is true for every state but
+        // GameOverCardsMovedLeft and TransitioningToMenu. A late websocket message or timer
+        // therefore cannot restart a round after game over.
+        bool blocked =  ((this.state == GameManagerState.GameOver || this.state == GameManagerState.GameOverCardsMovedLeft) && state != GameManagerState.GameOverCardsMovedLeft && state != GameManagerState.TransitioningToMenu);
+        if (blocked)
             return;
         this.state = state;
         Debug.Log("Settings state to " + state);
