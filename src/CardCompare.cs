@@ -21,11 +21,11 @@ public class CardCompare : MonoBehaviour
     public void Set(CardType you, CardType opponent)
     {
         red.ForEach(x => x.SetActive(false));
-        redIndex = ((int)you);
+        redIndex = (int)you;
         red[redIndex].SetActive(true);
 
         green.ForEach(x => x.SetActive(false));
-        greenIndex = ((int)opponent);
+        greenIndex = (int)opponent;
         green[greenIndex].SetActive(true);
 
         flash = true;

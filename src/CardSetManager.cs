@@ -401,9 +401,9 @@ public class CardSetManager : MonoBehaviour
         this.score = score;
 
         //sort the rest
-        foreach (int index2 in cards.Where(x => x.sorted == false).ToList().OrderBy(x => ((int)x.GetCardType())).ToList().ConvertAll(x => cards.IndexOf(x)))
+        foreach (int unsortedIndex in cards.Where(x => x.sorted == false).OrderBy(x => x.GetCardType()).ToList().ConvertAll(x => cards.IndexOf(x)))
         {
-            cards[index2].index = index;
+            cards[unsortedIndex].index = index;
             index++;
         }
 
@@ -611,7 +611,7 @@ public class CardSetManager : MonoBehaviour
     public CardType GetRandomCardType()
     {
         // The int overload excludes the upper bound, so this returns types 0 to 5.
-        return ((CardType)Random.Range(0, 6));
+        return (CardType)Random.Range(0, 6);
     }
 
     public void SetCardSeperation(float seperation)
