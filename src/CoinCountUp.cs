@@ -25,7 +25,7 @@ public class CoinCountUp : MonoBehaviour
     public List<NumberHandler> coinUIs = new List<NumberHandler>();
     public CoinSprite coinSpriteToUse;
 
-    private int isNegative = 1;
+    private int sign = 1;
 
     [SerializeField]
     public CoinCountUpState state = CoinCountUpState.None;
@@ -54,7 +54,7 @@ public class CoinCountUp : MonoBehaviour
             case CoinCountUpState.CountUp:
                 // The sign is kept apart so countTo can act as a plain remaining count; a negative
                 // total plays the coins in reverse.
-                this.isNegative = countTo < 0 ? -1 : 1;
+                this.sign = countTo < 0 ? -1 : 1;
                 this.countTo = Mathf.Abs(countTo);
                 ResetCoinsToDefaultPos(true);
                 break;
@@ -194,7 +194,7 @@ public class CoinCountUp : MonoBehaviour
                 }
                 else if (lastCoin < thisCount)
                 {
-                    coins[lastCoin].UpdateState(isNegative == -1 ? CoinState.MoveFromCointPosToDefaultPos : CoinState.MoveFromDefaultPosToCoinThenHideAndCountUp);
+                    coins[lastCoin].UpdateState(sign == -1 ? CoinState.MoveFromCointPosToDefaultPos : CoinState.MoveFromDefaultPosToCoinThenHideAndCountUp);
                     lastCoin++;
                 } else
                 {

@@ -69,9 +69,9 @@ public class FadeHandler : MonoBehaviour
         }
 
         // Only one overlay is ever visible; Done leaves both fully clear.
-        bool whiteOr = state == FadeHandlerState.FadeToWhite || state == FadeHandlerState.FadeFromWhite || state == FadeHandlerState.WaitWhite;
+        bool showWhite = state == FadeHandlerState.FadeToWhite || state == FadeHandlerState.FadeFromWhite || state == FadeHandlerState.WaitWhite;
 
-        white.color = new Color(1, 1, 1, whiteOr ? alpha : 0);
-        black.color = new Color(0, 0, 0, whiteOr ? 0 : alpha);
+        white.color = new Color(1, 1, 1, showWhite ? alpha : 0);
+        black.color = new Color(0, 0, 0, showWhite ? 0 : alpha);
     }
 }
